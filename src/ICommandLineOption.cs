@@ -1,0 +1,7 @@
+namespace OmapSign
+{
+    public interface ICommandLineOption
+    {
+        string Name { get; }
+    }
+}
