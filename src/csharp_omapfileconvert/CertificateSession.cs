@@ -1,14 +1,8 @@
 namespace OmapSign
 {
-    public interface ISession
-    {
-        void Invoke();
-
-    }
-
     public abstract class CertificateSession<TCertificate> : ISession
     {
-        private const string ConfigDir = @".\config\";
+        private const string ConfigDir = @"./config/";
         protected abstract string DefaultXMLFileName { get; }
 
         protected abstract void FillParameters( TCertificate templete);

@@ -179,7 +179,7 @@ namespace OmapSign
             {
                 case OmapSign.BootingType.Memory:
 
-                    switch( Devicetype)
+                    switch( gpimage.GPImageUserOptions.MemoryType)
                     {
                         case UserOptions.DeviceType.NAND: 
                         case UserOptions.DeviceType.OneNAND:

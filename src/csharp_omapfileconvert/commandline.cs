@@ -9,13 +9,15 @@ using System.IO;
 namespace OmapSign
 {
 
-    [Flags]
-    public enum CommandLineSwitchOption
+    [AttributeUsage(AttributeTargets.Field, Inherited = false)]
+    public class ApplicableTypeAttribute : Attribute
     {
-        None            = 0,
-        ExistingFile    = 0x0001,
-        NonExistingFile = 0x0002,
-        ValidFileName   = ExistingFile | NonExistingFile
+        public ApplicableTypeAttribute(Type _type)
+        {
+            Type = _type;
+        }
+
+        public Type Type { get; set; }
     }
 
     [AttributeUsage( AttributeTargets.Field | AttributeTargets.Property | AttributeTargets.Method, Inherited=false)]
@@ -39,30 +41,30 @@ namespace OmapSign
     {
         public CommandLineAliasAttribute(string _alias)
         {
-            Alias = _alias;
+            Name = _alias;
         }
 
-        public string Alias { get; set; }
+        public string Name { get; set; }
     }
 
-    public class RequiresAttribute : Attribute
+    public class CommandLineRequire : Attribute
     {
-        public RequiresAttribute(string _requirement)
+        public CommandLineRequire(string _requirement)
         {
-            Requirement = _requirement;
+            Name = _requirement;
         }
 
-        public string Requirement { get; set; }
+        public string Name { get; set; }
     }
 
-    public class ExclusiveAttribute : Attribute
+    public class CommandLineExclusiveAttribute : Attribute
     {
-        public ExclusiveAttribute(string _exclusive)
+        public CommandLineExclusiveAttribute(string _exclusive)
         {
-            Exclusive = _exclusive;
+            Name = _exclusive;
         }
 
-        public string Exclusive { get; set; }
+        public string Name { get; set; }
     }
 
     public class Cursor
