@@ -2,7 +2,6 @@
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
-#include <strings.h>
 
 #define PT_LOAD 1
 
@@ -163,9 +162,9 @@ unsigned int GetImageSize(const char *fileName, unsigned int *size)
     free(image);
     image = NULL;
     imageSize = 0;
-    if (extension != NULL && (strcasecmp(extension, ".elf") == 0 || strcasecmp(extension, ".out") == 0))
+    if (extension != NULL && (strcmp(extension, ".elf") == 0 || strcmp(extension, ".out") == 0))
         imageSize = ElfToRaw(data, length);
-    else if (extension != NULL && strcasecmp(extension, ".m0") == 0)
+    else if (extension != NULL && strcmp(extension, ".m0") == 0)
         imageSize = SRecordsToRaw(data, length);
     else
     {
