@@ -14,6 +14,7 @@ namespace OmapSign
         public EnumeratorSwitch(object commandLineSwitchContainer, FieldInfo enumerator, CommandLineSwitchAttribute attribute)
             : base(commandLineSwitchContainer, attribute)
         {
+            value = enumerator.GetValue(null);
             CheckConstraint();
         }
 

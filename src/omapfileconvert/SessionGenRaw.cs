@@ -64,7 +64,7 @@ namespace OmapSign
             {
                 uint binrsize = 0;
                 if (GetImageSize(inputFile, ref binrsize) != 0)
-                    return;
+                    throw new System.Exception("\nError reading input file '" + inputFile + "'.");
                 if (binrsize >= (1 << 28))
                     throw new System.Exception("\nFailed to generate raw image because file size was too large.");
                 if (binrsize == 0)

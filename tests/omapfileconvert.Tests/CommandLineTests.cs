@@ -42,6 +42,18 @@ namespace OmapSign.Tests
         }
 
         [Fact]
+        public void EnumeratorSwitchSetsItsEnumeratorOnTheEnumSwitch()
+        {
+            SessionSignGp session = new SessionSignGp();
+            EnumeratorSwitch peripheral = new EnumeratorSwitch(session, typeof(BootingType).GetField("Peripheral"), new CommandLineSwitchAttribute("-peripheral", "Peripheral booting"));
+            peripheral.EnumTypeSwitch = new PropertySwitch(session, typeof(SessionSignGp).GetProperty("BootingType"), new CommandLineSwitchAttribute("-booting", "booting method"));
+
+            peripheral.Parse("-peripheral", new Cursor(new string[0]));
+
+            Assert.Equal(BootingType.Peripheral, session.BootingType);
+        }
+
+        [Fact]
         public void UserErrorsPrintTheErrorAndHelpAndExitWithTwo()
         {
             Assert.Equal(2, Run("-genraw", "-o", PathOf("x.raw")));
