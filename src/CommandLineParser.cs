@@ -210,10 +210,10 @@ namespace OmapSign
 
         public void AddContainer(object commandLineSwitchContainer)
         {
-            FieldSwitchFactory factory = new FieldSwitchFactory(commandLineSwitchContainer);
+            FieldSwitchFactory fieldFactory = new FieldSwitchFactory(commandLineSwitchContainer);
             foreach (FieldInfo member in commandLineSwitchContainer.GetType().GetFields())
             {
-                AddMember(member, factory);
+                AddMember(member, fieldFactory);
             }
 
             PropertySwitchFactory propertyFactory = new PropertySwitchFactory(commandLineSwitchContainer);
@@ -222,15 +222,15 @@ namespace OmapSign
                 AddMember(member, propertyFactory);
             }
 
-            MethodSwitchFactory factory2 = new MethodSwitchFactory(commandLineSwitchContainer);
+            MethodSwitchFactory methodFactory = new MethodSwitchFactory(commandLineSwitchContainer);
             foreach (MethodInfo member in commandLineSwitchContainer.GetType().GetMethods())
             {
-                AddMember(member, factory2);
+                AddMember(member, methodFactory);
             }
 
             foreach (FieldInfo member in commandLineSwitchContainer.GetType().GetFields())
             {
-                AddConstraint(member, factory);
+                AddConstraint(member, fieldFactory);
             }
             foreach (PropertyInfo member in commandLineSwitchContainer.GetType().GetProperties())
             {
@@ -238,7 +238,7 @@ namespace OmapSign
             }
             foreach (MethodInfo member in commandLineSwitchContainer.GetType().GetMethods())
             {
-                AddConstraint(member, factory2);
+                AddConstraint(member, methodFactory);
             }
         }
 

@@ -62,17 +62,17 @@ namespace OmapSign
         {
             if (outputFile != null && outputFile.Length <= 255)
             {
-                uint binrsize = 0;
-                if (GetImageSize(inputFile, ref binrsize) != 0)
+                uint imageSize = 0;
+                if (GetImageSize(inputFile, ref imageSize) != 0)
                     throw new System.Exception("\nError reading input file '" + inputFile + "'.");
-                if (binrsize >= (1 << 28))
+                if (imageSize >= (1 << 28))
                     throw new System.Exception("\nFailed to generate raw image because file size was too large.");
-                if (binrsize == 0)
+                if (imageSize == 0)
                     throw new System.Exception("\nError reading input file. File type may not be as claimed by extension");
 
-                byte[] osptr = new byte[binrsize];
+                byte[] imageBuffer = new byte[imageSize];
 
-                if (ReadFileToBuffer(osptr, inputFile))
+                if (ReadFileToBuffer(imageBuffer, inputFile))
                     throw new System.Exception("\nError reading from input file - Could not continue with genraw.");
 
                 if (!SaveBinFile(outputFile))

@@ -49,7 +49,7 @@ namespace OmapSign
 
         UserOptions.DeviceType? devicetype;
         [CommandLineSwitch("-dt", "devicetype", Optional = true)]
-        public UserOptions.DeviceType? Devicetype
+        public UserOptions.DeviceType? DeviceType
         {
             get
             {
@@ -105,7 +105,7 @@ namespace OmapSign
 
         bool signGPImage = false;
         [CommandLineSwitch("-signgp", "Sign GP Image", Optional = true)]
-        public bool SigntheGPImage
+        public bool SignGPImage
         {
             get
             {
@@ -119,7 +119,7 @@ namespace OmapSign
 
         uint? truncatedSize = null;
         [CommandLineSwitch("-truncatedImageSize", "Only save part of image to output (used for virtio testing)", Optional=true)]
-        public uint? truncatedImageSize
+        public uint? TruncatedImageSize
         {
             get
             {
@@ -136,15 +136,15 @@ namespace OmapSign
             switch( BootingType)
             {
                 case OmapSign.BootingType.Memory:
-                    if( Devicetype != null)
+                    if( DeviceType != null)
                     {
-                        gpimage.GPImageUserOptions.MemoryType = Devicetype.Value;
+                        gpimage.GPImageUserOptions.MemoryType = DeviceType.Value;
                     }
 
                     break;
 
                 case OmapSign.BootingType.Peripheral:
-                    if( Devicetype != null)
+                    if( DeviceType != null)
                     {
                         throw new CommandLineErrorException("Device type can only be specified for memory booting");
                     }
@@ -184,12 +184,12 @@ namespace OmapSign
                         case UserOptions.DeviceType.NAND: 
                         case UserOptions.DeviceType.OneNAND:
                             OutputFile = System.IO.Path.ChangeExtension(OutputFile, ".itf");
-                            gpimage.GenerateNonXIPGPImage(ImageFile, OutputFile, truncatedImageSize);
+                            gpimage.GenerateNonXIPGPImage(ImageFile, OutputFile, TruncatedImageSize);
                             System.Console.WriteLine("\n\rSuccessfully Sign GP Image at : " + OutputFile);
                             break;
 
                         case UserOptions.DeviceType.NOR:
-                            gpimage.GenerateXIPGPImage(ImageFile, OutputFile, truncatedImageSize);
+                            gpimage.GenerateXIPGPImage(ImageFile, OutputFile, TruncatedImageSize);
                             System.Console.WriteLine("\n\rSuccessfully Sign  NOR GP Image at : " + OutputFile);
                             break;
 
@@ -203,7 +203,7 @@ namespace OmapSign
 
                 case OmapSign.BootingType.Peripheral:
                     OutputFile = System.IO.Path.ChangeExtension(OutputFile, ".2nd");
-                    gpimage.GenerateXIPGPImage(ImageFile, OutputFile, truncatedImageSize);
+                    gpimage.GenerateXIPGPImage(ImageFile, OutputFile, TruncatedImageSize);
                     System.Console.WriteLine("\n\rSuccessfully Sign GP Image at : " + OutputFile);
                     break;
 
