@@ -87,11 +87,10 @@ namespace OmapSign
         }
         public string InputFileToRAW(string imageInputFile)
         {
-            string originalInputFile = imageInputFile;
             CheckValidFile(imageInputFile);
             string outputFile = Path.ChangeExtension(imageInputFile, ".raw");
 
-            GenerateRAWFile(originalInputFile, outputFile);
+            GenerateRAWFile(imageInputFile, outputFile);
             return outputFile;
         }
 

@@ -204,7 +204,6 @@ namespace OmapSign
             {
                 Object value = DoParse(option, cursor, false);
 
-                Type itemType = valueType.GetGenericArguments()[0];
                 Object listcontainer = Value;
                 if (listcontainer == null)
                 {
@@ -246,8 +245,6 @@ namespace OmapSign
             {
                 return true;
             }
-
-            MemberInfo[] enumeratorMenbers = type.GetMembers();
 
             string argument = cursor.Shift();
             if (type.Equals(typeof(int)))
