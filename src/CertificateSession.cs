@@ -5,7 +5,7 @@ namespace OmapSign
         private const string ConfigDir = @"./config/";
         protected abstract string DefaultXMLFileName { get; }
 
-        protected abstract void FillParameters( TCertificate templete);
+        protected abstract void FillParameters( TCertificate certificate);
 
         private bool generateXML = false;
         [CommandLineSwitchAttribute("-genxml", "Generate XML file with default values", Optional = true)]

@@ -69,27 +69,27 @@ namespace OmapSign
 
     public class Cursor
     {
-        public int I;
+        public int Index;
         public string[] Strings;
         public Cursor(string[] strings)
         {
-            I = 0;
+            Index = 0;
             Strings = strings;
         }
 
         public string Shift()
         {
-            return Strings[I++];
+            return Strings[Index++];
         }
 
         public string Peek()
         {
-            return Strings[I];
+            return Strings[Index];
         }
 
         public bool AtEnd()
         {
-            return I == Strings.Length;
+            return Index == Strings.Length;
         }
     }
 
